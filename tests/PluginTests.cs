@@ -69,4 +69,74 @@ public class PluginTests
         Assert.NotNull(pea.GetComponent<PeaBreakable>());
         Assert.Equal(6f, Plugin.BreakSpeed);
     }
+
+    [Fact]
+    public void ScanGivesPeasOneBreakableAndReadsChocolateZone()
+    {
+        Obstacle pea = Load();
+        ObstacleDescription dashSpawned = new ObstacleDescription();
+        new ObstacleGameModifierSpawnObstacleOnPlayerDash { obstacleToSpawnOnDash = dashSpawned };
+        Obstacle[] obstacles = { pea, Obstacle(dashSpawned), Obstacle(new ObstacleDescription()), Obstacle(pea.description) };
+        obstacles[3].Destroy();
+        FrameLoop.Step(2f);
+        Assert.Equal(new[] { 1, 1, 0, 0 }, obstacles.Select(o => o.GetComponentsInChildren<PeaBreakable>(true).Length));
+        Assert.Equal((10f, 0.5f), (Plugin.BreakSpeed, Plugin.BreakDelay));
+    }
+
+    [Fact]
+    public void OnlyFastHitByOwnersKartBreaksPeaAfterDelay()
+    {
+        Obstacle pea = Load();
+        Hit(pea, Kart(true), 9f);
+        Hit(pea, new GameObject("Crate").AddComponent<Rigidbody>(), 20f);
+        Hit(pea, Kart(false), 20f);
+        FrameLoop.Step(1f);
+        Assert.False(pea.Destroyed);
+        Hit(pea, Kart(true), 11f);
+        FrameLoop.Step(0.4f);
+        Assert.False(pea.Destroyed);
+        FrameLoop.Step(0.2f);
+        Assert.True(pea.Destroyed);
+    }
+
+    [Fact]
+    public void TriggerByFastKartBreaksAtOnceWithinTinyDelay()
+    {
+        Obstacle pea = Load("", 0.01f);
+        pea.gameObject.SendMessage("OnTriggerEnter", Kart(true, 9f).GetComponent<Collider>());
+        Assert.False(pea.Destroyed);
+        pea.gameObject.SendMessage("OnTriggerEnter", Kart(true, 11f).GetComponent<Collider>());
+        Assert.True(pea.Destroyed);
+    }
+
+    [Fact]
+    public void OneBreakSpawnsDebrisCountFragmentsGoneThreeSecondsLaterAndZeroSpawnsNone()
+    {
+        Obstacle pea = Load();
+        Rigidbody kart = Kart(true);
+        Hit(pea, kart, 11f);
+        Hit(pea, kart, 11f);
+        FrameLoop.Step(1f);
+        Assert.Equal(6, Fragments().Length);
+        Assert.All(Fragments(), f => Assert.Same(pea.GetComponent<Renderer>().sharedMaterial, f.GetComponent<Renderer>().sharedMaterial));
+        FrameLoop.Step(3f);
+        Assert.Empty(Fragments());
+
+        pea = Load("[Breaking]\nDebrisCount = 0", 0f);
+        Hit(pea, Kart(true), 11f);
+        Assert.True(pea.Destroyed);
+        Assert.Empty(Fragments());
+    }
+
+    [Fact]
+    public void RespawnKeepsBrokenPeaBrokenButNotOtherObstacles()
+    {
+        Obstacle pea = Load("", 0f);
+        Obstacle rock = Obstacle(new ObstacleDescription());
+        Hit(pea, Kart(true), 11f);
+        rock.Destroy();
+        pea.Respawn();
+        rock.Respawn();
+        Assert.Equal((true, false), (pea.Destroyed, rock.Destroyed));
+    }
 }
