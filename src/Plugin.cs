@@ -247,9 +247,9 @@ namespace BreakablePeas
         private IEnumerator DelayedDestroy()
         {
             yield return new WaitForSeconds(Plugin.BreakDelay);
-            // Unity's overloaded null check is true once the obstacle object has been destroyed
-            // during the delay, which skips a second Destroy.
-            if (obstacle != null)
+            // Unity's overloaded null check skips an obstacle object destroyed during the delay,
+            // and Destroyed a pea that another detector's delay already broke.
+            if (obstacle != null && !obstacle.Destroyed)
             {
                 obstacle.Destroy();
             }
