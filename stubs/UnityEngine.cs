@@ -140,18 +140,13 @@ namespace UnityEngine
     public class MonoBehaviour : Component
     {
         // Runs to the first yield now, then in the frame loop while this behaviour lives.
-        public Coroutine StartCoroutine(IEnumerator routine)
+        public void StartCoroutine(IEnumerator routine)
         {
             if (this != null && routine.MoveNext())
             {
                 FrameLoop.Schedule((routine.Current as WaitForSeconds)?.Seconds ?? 0f, () => StartCoroutine(routine));
             }
-            return new Coroutine();
         }
-    }
-
-    public class Coroutine
-    {
     }
 
     public class WaitForSeconds(float seconds)
